@@ -1,7 +1,6 @@
 using System.Diagnostics;
 
 using ESRI.ArcGIS.ArcMapUI;
-using ESRI.ArcGIS.Display;
 using ESRI.ArcGIS.Framework;
 using ESRI.ArcGIS.Geometry;
 using ESRI.ArcGIS.esriSystem;

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Forms;
 
 using ESRI.ArcGIS.ADF.BaseClasses;
-using ESRI.ArcGIS.Display;
 using ESRI.ArcGIS.Framework;
 using ESRI.ArcGIS.ArcMapUI;
 using ESRI.ArcGIS.Geometry;

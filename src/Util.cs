@@ -73,8 +73,8 @@ namespace TALTATIA.Smoothing
             // written.
             iCursor.Flush();
 
-            System.Runtime.InteropServices.Marshal.FinalReleaseComObject(iCursor);
-            System.Runtime.InteropServices.Marshal.FinalReleaseComObject(cursor);
+            ComReleaser.ReleaseCOMObject(iCursor);
+            ComReleaser.ReleaseCOMObject(cursor);
 
             return count;
         }
@@ -103,7 +103,7 @@ namespace TALTATIA.Smoothing
             int count = 0;
             while ((feat = cursor.NextFeature()) != null)
                 count++;
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(cursor);
+            ComReleaser.ReleaseCOMObject(cursor);
             return count;
         }
 
@@ -416,7 +416,7 @@ namespace TALTATIA.Smoothing
                 else
                     results.Add(subField, 1);
             }
-            System.Runtime.InteropServices.Marshal.FinalReleaseComObject(cursor);
+            ComReleaser.ReleaseCOMObject(cursor);
             return results;
         }
 
@@ -431,7 +431,7 @@ namespace TALTATIA.Smoothing
             {
                 result.Add(feat.OID, feat.ShapeCopy);
             }
-            System.Runtime.InteropServices.Marshal.FinalReleaseComObject(cursor);
+            ComReleaser.ReleaseCOMObject(cursor);
             return result;
         }
 
@@ -459,7 +459,7 @@ namespace TALTATIA.Smoothing
                     break;
                 result.Add(feat.OID, val);
             }
-            System.Runtime.InteropServices.Marshal.FinalReleaseComObject(cursor);
+            ComReleaser.ReleaseCOMObject(cursor);
             return result;
         }
 
