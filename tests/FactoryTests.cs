@@ -5,6 +5,9 @@ using ESRI.ArcGIS.Geoprocessing;
 using TALTATIA.Smoothing;
 using Xunit;
 
+// Util.Smooth reports through one static messenger, so runs must not overlap.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace TALTATIA.Smoothing.Tests
 {
     public class FactoryTests
