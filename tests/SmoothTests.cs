@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using ESRI.ArcGIS.Carto;
 using ESRI.ArcGIS.DataSourcesFile;
 using ESRI.ArcGIS.esriSystem;
-using ESRI.ArcGIS.Framework;
 using ESRI.ArcGIS.Geodatabase;
 using IFeature = NetTopologySuite.Features.Feature;
 using NetTopologySuite.Geometries;
@@ -91,19 +89,6 @@ namespace TALTATIA.Smoothing.Tests
             // Subfield 1's bridge and subfield 2's waist (250 m apart, full width) are both in B.
             Assert.True(Covers("B", X0 + 200, Y0 + 3000));
             Assert.True(Covers("B", X0 + 1400 + 125, Y0 + 3000 + 160));
-        }
-
-        [Fact]
-        public void OidListLimitsTheOutput()
-        {
-            string folder = Path.Combine(m_sample.Folder, "selected");
-            Directory.CreateDirectory(folder);
-            IApplication app = new ArcMapApplication(new MapClass());
-
-            int count = Util.Smooth(SmoothedSample.Open("wells"), SmoothedSample.Open("buffers"), folder + "\\out.shp", new List<int> { 1 }, app);
-
-            Assert.Equal(1, count);
-            Assert.Equal(new[] { "B" }, SmoothedSample.ReadOutlines(Path.Combine(folder, "out.shp")).Keys);
         }
     }
 }

@@ -79,7 +79,6 @@ namespace ESRI.ArcGIS.Geoprocessing
     public interface IGPFunction
     {
         string Name { get; }
-        string DisplayName { get; }
         IArray ParameterInfo { get; }
         IName FullName { get; }
         IGPMessages Validate(IArray paramvalues, bool updateValues, IGPEnvironmentManager envMgr);
@@ -88,7 +87,6 @@ namespace ESRI.ArcGIS.Geoprocessing
     public interface IGPFunction2 : IGPFunction { }
     public interface IGPFunctionFactory
     {
-        string Name { get; }
         IGPFunction GetFunction(string Name);
         IGPName GetFunctionName(string Name);
         IEnumGPName GetFunctionNames();
