@@ -2,12 +2,10 @@
 // `tool` then drives the Smooth Outlines tool as the geoprocessing framework does, and `arcmap`
 // starts the ArcMap stand-in with a map of the two layers and clicks the plug-in's commands.
 using System;
-using System.IO;
 using System.Linq;
 using ESRI.ArcGIS.ADF.BaseClasses;
 using ESRI.ArcGIS.ADF.CATIDs;
 using ESRI.ArcGIS.Carto;
-using ESRI.ArcGIS.DataSourcesFile;
 using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.Framework;
 using ESRI.ArcGIS.Geodatabase;
@@ -88,8 +86,7 @@ namespace TALTATIA.Smoothing.Example
 
         static FeatureLayerClass Layer(string path)
         {
-            IWorkspace folder = new ShapefileWorkspaceFactoryClass().OpenFromFile(Path.GetDirectoryName(Path.GetFullPath(path)), 0);
-            IFeatureClass featureClass = ((IFeatureWorkspace)folder).OpenFeatureClass(Path.GetFileName(path));
+            IFeatureClass featureClass = new GPUtilitiesClass().OpenFeatureClassFromString(path);
             return new FeatureLayerClass { Name = ((IDataset)featureClass).Name, FeatureClass = featureClass };
         }
     }

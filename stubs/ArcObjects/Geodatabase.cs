@@ -112,7 +112,7 @@ namespace ESRI.ArcGIS.Geodatabase
         internal readonly DataTable Table = new DataTable();
         private readonly ShapefileWorkspace m_workspace;
         private readonly int m_oidField;
-        private readonly FieldClass m_shapeField;
+        private readonly int m_shapeField;
 
         internal FeatureClass(ShapefileWorkspace workspace, string name, IFields fields)
         {
@@ -125,7 +125,7 @@ namespace ESRI.ArcGIS.Geodatabase
                 if (f.Type == esriFieldType.esriFieldTypeOID)
                     m_oidField = i;
                 if (f.Type == esriFieldType.esriFieldTypeGeometry)
-                    m_shapeField = (FieldClass)f;
+                    m_shapeField = i;
                 Table.Columns.Add(f.Name, ColumnType(f.Type));
             }
         }
@@ -146,10 +146,11 @@ namespace ESRI.ArcGIS.Geodatabase
         public string AliasName { get { return Name; } }
         public IFields Fields { get; private set; }
         public IWorkspace Workspace { get { return m_workspace; } }
-        public ISpatialReference SpatialReference { get { return m_shapeField.SpatialReference; } }
-        public esriGeometryType ShapeType { get { return m_shapeField.GeometryType; } }
-        public string ShapeFieldName { get { return m_shapeField.Name; } }
-        internal int ShapeFieldIndex { get { return FindField(m_shapeField.Name); } }
+        private FieldClass ShapeField { get { return (FieldClass)Fields.get_Field(m_shapeField); } }
+        public ISpatialReference SpatialReference { get { return ShapeField.SpatialReference; } }
+        public esriGeometryType ShapeType { get { return ShapeField.GeometryType; } }
+        public string ShapeFieldName { get { return ShapeField.Name; } }
+        internal int ShapeFieldIndex { get { return m_shapeField; } }
         public int FindField(string name) { return Fields.FindField(name); }
         public void Delete() { m_workspace.Delete(Name); }
 
