@@ -79,11 +79,9 @@ namespace TALTATIA.Smoothing
                 outputFeature.ParameterType = esriGPParameterType.esriGPParameterTypeRequired;
 
                 // The output schema copies its dependency's schema, so the output takes its
-                // structure from the parameter named below.
+                // structure from the buffer layer, whose fields Util.CreateFC copies.
                 outputFeature.Schema = MakeSchema(true);
-                // The dependency names "input_features", which is not a parameter name in this
-                // array; only "well_featurelayer" and "wellbuff_featurelayer" exist here.
-                outputFeature.AddDependency("input_features");
+                outputFeature.AddDependency("wellbuff_featurelayer");
 
 
                 IArray parameters = new ESRI.ArcGIS.esriSystem.ArrayClass();

@@ -58,6 +58,13 @@ namespace TALTATIA.Smoothing
                 m_messenger.SetCaption(string.Format("{0} of {1}, field: {2}", count, totalCount, field));
 
                 IPolygon outline = MakeFieldOutline(wellFC, feat);
+                // A field with no wells, or a cancel in its first subfield, gives no outline, so
+                // nothing is written or counted for it.
+                if (outline == null)
+                {
+                    count--;
+                    continue;
+                }
 
                 fBuff.Shape = outline;
                 // The stored value is a ratio, not a percent. 1.25 means the new outline is 25%
@@ -369,11 +376,9 @@ namespace TALTATIA.Smoothing
 
         private static double GetDist(IGeometry geom1, IGeometry geom2)
         {
-            IProjectedCoordinateSystem pcs = geom2.SpatialReference as IProjectedCoordinateSystem;
             IProximityOperator px1 = (geom1 as IProximityOperator);
-            // The distance is converted to metres using the second geometry's projected unit, so
-            // that geometry must be in a projected system.
-            double dist = px1.ReturnDistance(geom2) * pcs.CoordinateUnit.MetersPerUnit;
+            // The distance stays in map units, the unit GetRadii converts the radii to.
+            double dist = px1.ReturnDistance(geom2);
             return dist;
         }
         
@@ -448,7 +453,8 @@ namespace TALTATIA.Smoothing
             while ((feat = cursor.NextFeature()) != null)
             {
                 string valStr = feat.get_Value(radiusFld).ToString();
-                double val = double.Parse(valStr);
+                // A null buffer reads as an empty string and counts as a radius of 0.
+                double val = valStr == string.Empty ? 0 : double.Parse(valStr);
                 // The buffer value is converted from feet to metres, then to map units. For
                 // example, 500 ft becomes 152.4 m, which is 152.4 units when the map unit is
                 // metres.

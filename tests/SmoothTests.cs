@@ -90,5 +90,53 @@ namespace TALTATIA.Smoothing.Tests
             Assert.True(Covers("B", X0 + 200, Y0 + 3000));
             Assert.True(Covers("B", X0 + 1400 + 125, Y0 + 3000 + 160));
         }
+
+        /// <summary>Copies the sample data to a new folder and smooths the copy after edit has changed it.</summary>
+        private static Dictionary<string, IFeature> SmoothCopy(Action<string> edit, out int count)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            foreach (string file in Directory.GetFiles(SmoothedSample.DataFolder))
+                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+            edit(folder);
+            IFeatureWorkspace ws = (IFeatureWorkspace)new ShapefileWorkspaceFactoryClass().OpenFromFile(folder, 0);
+            count = Util.Smooth(ws.OpenFeatureClass("wells"), ws.OpenFeatureClass("buffers"), null, folder + "\\out.shp", new Messenger(new GPMessagesClass(), new CancelTracker()));
+            return SmoothedSample.ReadOutlines(Path.Combine(folder, "out.shp"));
+        }
+
+        [Fact]
+        public void ComparesDistancesAndRadiiInMapUnitsWhenProjectedInFeet()
+        {
+            int count;
+            // The same numbers read as feet: A's fifth well is 1500 ft away, beyond 2.5 x its 500 ft radius.
+            Geometry outline = SmoothCopy(folder =>
+            {
+                foreach (string prj in Directory.GetFiles(folder, "*.prj"))
+                    File.WriteAllText(prj, File.ReadAllText(prj).Replace("UNIT[\"Meter\",1.0]", "UNIT[\"Foot\",0.3048]"));
+            }, out count)["A"].Geometry;
+            Assert.True(outline.Covers(new Point(X0 + 150, Y0 + 100)));
+            Assert.False(outline.Covers(new Point(X0 + 900 + 750, Y0)));
+        }
+
+        [Fact]
+        public void SkipsBuffersWithoutWellsAndSmoothsPastANullBuffer()
+        {
+            int count;
+            Dictionary<string, IFeature> outlines = SmoothCopy(folder =>
+            {
+                // Blanks the fifth well's buffer (record 4, after the deletion flag and the 10-character field).
+                byte[] dbf = File.ReadAllBytes(Path.Combine(folder, "wells.dbf"));
+                int start = BitConverter.ToInt16(dbf, 8) + 4 * BitConverter.ToInt16(dbf, 10) + 11;
+                for (int i = start; i < start + 10; i++)
+                    dbf[i] = (byte)' ';
+                File.WriteAllBytes(Path.Combine(folder, "wells.dbf"), dbf);
+                // Renames the second buffer's field from B to C, which has no wells.
+                dbf = File.ReadAllBytes(Path.Combine(folder, "buffers.dbf"));
+                dbf[BitConverter.ToInt16(dbf, 8) + BitConverter.ToInt16(dbf, 10) + 1] = (byte)'C';
+                File.WriteAllBytes(Path.Combine(folder, "buffers.dbf"), dbf);
+            }, out count);
+            Assert.Equal(1, count);
+            Assert.Equal(new[] { "A" }, outlines.Keys);
+        }
     }
 }
