@@ -167,14 +167,13 @@ namespace TALTATIA.Smoothing
                 whereClause = "FIELD = '" + safeField + "' AND SUBFIELD = " + subfieldID;
             m_messenger.Print("finding all fields where " + whereClause);
 
-            #region Phase2 Make Trapezaoids based on spacing
             SortedList<int, double> radiusList = GetRadii(wellFC, whereClause);
             double maxRadius = GetMax(radiusList.Values);
             m_messenger.Print(string.Format("finding pairs of neighbors within {0} meters of each other", maxRadius));
             SortedList<int, IGeometry> pntList = LoadGeometries(wellFC, whereClause);
             // Candidate neighbours lie within three times the largest radius. This is wider than
             // the 2.5 times average cutoff MakeTrapezoid applies later.
-            SortedList<int, List<int>> matrix = MakeMatrix2(3 * maxRadius, pntList);
+            SortedList<int, List<int>> matrix = MakeMatrix(3 * maxRadius, pntList);
             if (!m_messenger.Continue()) return null;
             int n = 0;
             foreach (KeyValuePair<int, List<int>> kvp in matrix)
@@ -182,14 +181,10 @@ namespace TALTATIA.Smoothing
             m_messenger.Print(
                 String.Format("{0} total pairs of potential neighbors found ({1} theoretical max)",
                     n, pntList.Count * pntList.Count - pntList.Count));
-            List<IPolygon> trapazoids = MakeTrapezoids2(pntList, matrix, radiusList, bufferFeat.ShapeCopy as IPolygon);
+            List<IPolygon> trapezoids = MakeTrapezoids(pntList, matrix, radiusList, bufferFeat.ShapeCopy as IPolygon);
             if (!m_messenger.Continue()) return null;
 
-            #endregion Phase2
-
-            IPolygon unionPoly = UnionTrapezoids(trapazoids, bufferFeat.ShapeCopy as IPolygon);
-
-            return unionPoly;
+            return UnionTrapezoids(trapezoids, bufferFeat.ShapeCopy as IPolygon);
         }
 
         private static IPolygon UnionTrapezoids(List<IPolygon> trapezoids, IPolygon subField)
@@ -247,7 +242,7 @@ namespace TALTATIA.Smoothing
         }
 
 
-        private static List<IPolygon> MakeTrapezoids2(SortedList<int, IGeometry> pntList, SortedList<int, List<int>> matrix, SortedList<int, double> radiusList, IPolygon polygon)
+        private static List<IPolygon> MakeTrapezoids(SortedList<int, IGeometry> pntList, SortedList<int, List<int>> matrix, SortedList<int, double> radiusList, IPolygon polygon)
         {
             List<IPolygon> results = new List<IPolygon>();
             Simplify(polygon);
@@ -256,7 +251,7 @@ namespace TALTATIA.Smoothing
             ((ISpatialIndex2)lineString).Invalidate();
             IRelationalOperator ro = lineString as IRelationalOperator;
 
-            int brekd = 0, nbors = 0, kant = 0;
+            int interiorSkipped = 0, nbors = 0, tooFar = 0;
             foreach (int i in pntList.Keys)
             {
                 List<int> neighbors = matrix[i];
@@ -264,17 +259,17 @@ namespace TALTATIA.Smoothing
                 {
                     nbors++;
                     if (nbors % 1000 == 0)
-                        m_messenger.Print(String.Format("{0} neighbor pairs processed, {1} trapezoids generated {2} interior trapezoids skipped, {3} weren't close enough together", nbors, results.Count, brekd, kant));
+                        m_messenger.Print(String.Format("{0} neighbor pairs processed, {1} trapezoids generated {2} interior trapezoids skipped, {3} weren't close enough together", nbors, results.Count, interiorSkipped, tooFar));
 
                     IPoint iPoint = pntList[i] as IPoint;
                     IPoint jPoint = pntList[j] as IPoint;
                     if (((IProximityOperator)iPoint).ReturnDistance(jPoint) == 0.0)
                         continue; // means due to rounding, the points are identical
 
-                    IPolygon trapezoid = MakeTrapezoid(pntList[i] as IPoint, radiusList[i], pntList[j] as IPoint, radiusList[j]);
+                    IPolygon trapezoid = MakeTrapezoid(iPoint, radiusList[i], jPoint, radiusList[j]);
                     if (trapezoid == null)
                     {
-                        kant++; // means the two points are out of range and shouldn't be connected, anyway
+                        tooFar++; // means the two points are out of range and shouldn't be connected, anyway
                         continue;
                     }
 
@@ -284,14 +279,14 @@ namespace TALTATIA.Smoothing
                     if (! ro.Disjoint(trapezoid)) 
                         results.Add(trapezoid);
                     else
-                        brekd++;
+                        interiorSkipped++;
                 }
                 if (! m_messenger.Continue())
                     break;
 
             }
 
-            m_messenger.Print(String.Format("{0} neighbor pairs processed, {1} trapezoids generated {2} interior trapezoids skipped, {3} weren't close enough together", nbors, results.Count, brekd, kant));
+            m_messenger.Print(String.Format("{0} neighbor pairs processed, {1} trapezoids generated {2} interior trapezoids skipped, {3} weren't close enough together", nbors, results.Count, interiorSkipped, tooFar));
             return results;
         }
 
@@ -351,7 +346,7 @@ namespace TALTATIA.Smoothing
         }
 
 
-        private static SortedList<int, List<int>> MakeMatrix2(double threshold, SortedList<int, IGeometry> pntList)
+        private static SortedList<int, List<int>> MakeMatrix(double threshold, SortedList<int, IGeometry> pntList)
         {
             SortedList<int, List<int>> neighbors = new SortedList<int, List<int>>();
             foreach (KeyValuePair<int, IGeometry> kvp1 in pntList)
@@ -378,8 +373,7 @@ namespace TALTATIA.Smoothing
         {
             IProximityOperator px1 = (geom1 as IProximityOperator);
             // The distance stays in map units, the unit GetRadii converts the radii to.
-            double dist = px1.ReturnDistance(geom2);
-            return dist;
+            return px1.ReturnDistance(geom2);
         }
         
         private static double GetMax(IList<double> list)
@@ -398,7 +392,7 @@ namespace TALTATIA.Smoothing
             SortedList<int, int> results = new SortedList<int, int>();
             // If wells have no SubField column, a single key 0 is returned. That key makes the
             // whole field be treated as one subfield.
-            int counterFld = wellFC.FindField("SubField");
+            int counterFld = wellFC.FindField(colName);
             if (counterFld == -1)
             {
                 results.Add(0, 0);
