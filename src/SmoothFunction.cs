@@ -61,14 +61,13 @@ namespace TALTATIA.Smoothing
                 inputFeatures.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
                 inputFeatures.ParameterType = esriGPParameterType.esriGPParameterTypeRequired;
 
-                // Despite the variable name, this is the buffer polygon layer, not an area field.
-                IGPParameterEdit3 areaField = new ESRI.ArcGIS.Geoprocessing.GPParameterClass();
-                areaField.DisplayName = "Well Buffer Featurelayer";
-                areaField.Name = "wellbuff_featurelayer";
-                areaField.DataType = new ESRI.ArcGIS.Geoprocessing.GPFeatureLayerTypeClass();
-                areaField.Value = new ESRI.ArcGIS.Geoprocessing.GPFeatureLayerClass();
-                areaField.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
-                areaField.ParameterType = esriGPParameterType.esriGPParameterTypeRequired;
+                IGPParameterEdit3 bufferFeatures = new ESRI.ArcGIS.Geoprocessing.GPParameterClass();
+                bufferFeatures.DisplayName = "Well Buffer Featurelayer";
+                bufferFeatures.Name = "wellbuff_featurelayer";
+                bufferFeatures.DataType = new ESRI.ArcGIS.Geoprocessing.GPFeatureLayerTypeClass();
+                bufferFeatures.Value = new ESRI.ArcGIS.Geoprocessing.GPFeatureLayerClass();
+                bufferFeatures.Direction = esriGPParameterDirection.esriGPParameterDirectionInput;
+                bufferFeatures.ParameterType = esriGPParameterType.esriGPParameterTypeRequired;
 
                 IGPParameterEdit3 outputFeature = new ESRI.ArcGIS.Geoprocessing.GPParameterClass();
                 outputFeature.DisplayName = "Output FeatureClass";
@@ -86,7 +85,7 @@ namespace TALTATIA.Smoothing
 
                 IArray parameters = new ESRI.ArcGIS.esriSystem.ArrayClass();
                 parameters.Add(inputFeatures);
-                parameters.Add(areaField);
+                parameters.Add(bufferFeatures);
                 parameters.Add(outputFeature);
                 return parameters;
 

@@ -53,15 +53,13 @@ namespace TALTATIA.Smoothing
             switch (Name)
             {
                 case "SmoothOutlines":
-                    IGPFunction function = new SmoothFunction();
-                    return function;            }
+                    return new SmoothFunction();
+            }
             return null;
         }
 
         public IGPName GetFunctionName(string Name)
         {
-            // This instance is never returned; the name comes from CreateGPFunctionNames.
-            IGPName pGPName = new GPFunctionNameClass();
             switch (Name)
             {
                 case "SmoothOutlines":
@@ -210,10 +208,7 @@ namespace TALTATIA.Smoothing
         public override bool IsEqual(ESRI.ArcGIS.esriSystem.IClone other)
         {
             // Equality is left entirely to the base type; no extra field is compared.
-            bool otherDataType = base.IsEqual(other);
-
-            
-            return otherDataType;
+            return base.IsEqual(other);
         }
 
         public override bool IsIdentical(ESRI.ArcGIS.esriSystem.IClone other)
