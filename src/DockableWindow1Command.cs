@@ -11,7 +11,7 @@ using ESRI.ArcGIS.Framework;
 namespace TALTATIA.Smoothing
 {
     /// <summary>
-    /// Summary description for DockableWindowAddIn1.
+    /// Summary description for DockableWindow1Command.
     /// </summary>
     [ProgId("TALTATIA.Smoothing.CommandDockableWindow1Command")]
     [Guid("db0b6f21-c47f-480a-b4e6-3941900e8d78")]

@@ -17,7 +17,7 @@ using System.Collections.Generic;
 namespace TALTATIA.Smoothing
 {
     /// <summary>
-    /// Summary description for SmoothOutlineAddIn.
+    /// Summary description for SmoothCommand.
     /// </summary>
     [ClassInterface(ClassInterfaceType.None)]
     [Guid("43048cf6-3388-47f7-8b0f-9ef2599744f7")]
@@ -108,13 +108,8 @@ namespace TALTATIA.Smoothing
                 // Shows a busy cursor while the command runs.
                 cursor.SetCursor(2);
 
-                // Progress and messages go through the application here, not through a
-                // geoprocessing message sink.
-                Messenger m = new Messenger(m_application);
                 IMxDocument pMxDoc = (IMxDocument)m_application.Document;
 
-                int start = System.Environment.TickCount;
-                
                 // By position, layer 0 of the focus map must be the well point layer; a
                 // non-feature layer gives null and fails on the next line.
                 IFeatureLayer wellLayer = pMxDoc.FocusMap.get_Layer(0) as IFeatureLayer;
@@ -138,8 +133,6 @@ namespace TALTATIA.Smoothing
                 // on.
                 IFeatureLayer wellBuffLayer = pMxDoc.FocusMap.get_Layer(1) as IFeatureLayer;
                 List<int> bufScreenIDs =  Util.GetSelection(wellBuffLayer);
-
-                string workspace = ((IDataset)wellLayer.FeatureClass).Workspace.PathName;
 
                 //Ask user for where to store new shape
                 IGxDialog pGxDialog; //ArcCatalog Browse Gui Dialog

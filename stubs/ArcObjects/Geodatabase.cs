@@ -22,8 +22,8 @@ namespace ESRI.ArcGIS.Geodatabase
     public interface IFields { int FieldCount { get; } IField get_Field(int index); int FindField(string name); }
     public interface IFieldsEdit : IFields { void AddField(IField field); }
 
-    public interface IWorkspace { string PathName { get; } }
-    public interface IDataset { string Name { get; } IWorkspace Workspace { get; } void Delete(); }
+    public interface IWorkspace { }
+    public interface IDataset { string Name { get; } void Delete(); }
     public interface IGeoDataset { ISpatialReference SpatialReference { get; } }
     public interface IObjectClass { string AliasName { get; } IFields Fields { get; } int FindField(string name); }
     public interface IFeatureClass : IObjectClass
@@ -145,7 +145,6 @@ namespace ESRI.ArcGIS.Geodatabase
         public string Name { get; private set; }
         public string AliasName { get { return Name; } }
         public IFields Fields { get; private set; }
-        public IWorkspace Workspace { get { return m_workspace; } }
         private FieldClass ShapeField { get { return (FieldClass)Fields.get_Field(m_shapeField); } }
         public ISpatialReference SpatialReference { get { return ShapeField.SpatialReference; } }
         public esriGeometryType ShapeType { get { return ShapeField.GeometryType; } }
